@@ -500,6 +500,10 @@ public class Enemy : MonoBehaviour {
 			playerTransform = GameController.SharedController().player.transform;
 		}
 		
+		//Init uses these values, so we want them available before it...
+		myTransform = transform;
+		myRigidbody = rigidbody;
+		
 		state = Constants.EnemyState.kEnemyFree;
 		PlayIdleAnimation();
 		health = maxHealth;
@@ -508,10 +512,6 @@ public class Enemy : MonoBehaviour {
 
 		// Die can turn the collider into a trigger, so it is restored here.
 		collider.isTrigger = false;
-		
-		//Init uses these values, so we want them available before it...
-		myTransform = transform;
-		myRigidbody = rigidbody;
 		
 		typeNumber = GameController.SharedController().GetEnemyTypeNumber(type);
 		animation[runningAnimName].speed = runAnimSpeed;

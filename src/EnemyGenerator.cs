@@ -30,6 +30,7 @@ public class EnemyGenerator : MonoBehaviour {
 	private int totalEnemies;
 	
 	List<Enemy> enemyList;
+	float invalidCheckTimer;
 	
 	void Start() {
 	}
@@ -63,6 +64,8 @@ public class EnemyGenerator : MonoBehaviour {
 	
 	Enemy GetEnemyToAdd() {
 		Enemy enemyToReturn = null;
+		// GetEnemyTypeToAdd's cap counts every draw of this search, so the search ends.
+		invalidCheckTimer = 0.0f;
 		Constants.EnemyType newEnemyType = GetEnemyTypeToAdd(Constants.EnemyType.kEnemyNone);
 		
 		bool canContinue = true;
@@ -94,8 +97,6 @@ public class EnemyGenerator : MonoBehaviour {
 	
 	Constants.EnemyType GetEnemyTypeToAdd(Constants.EnemyType oldType) {
 		Constants.EnemyType newType = Constants.EnemyType.kEnemyNone;
-		
-		float invalidCheckTimer = 0.0f;
 		
 		do {
 			// idx runs from 1 to maxEnemies. The ranges overlap at their edges, and the earlier
