@@ -94,7 +94,9 @@ public static class Hunt {
 		animation.AddClip(new AnimationClip { length = 1.5f }, "preen");
 		animation.AddClip(new AnimationClip { length = 0.8f }, "run");
 		animation.AddClip(new AnimationClip { length = 1.2f }, "attack");
-		animation.AddClip(new AnimationClip { length = 1.0f }, enemy.deathAnimName);
+		if(!bird) {
+			animation.AddClip(new AnimationClip { length = 1.0f }, "death");
+		}
 		enemy.deathSource = root.AddComponent<AudioSource>();
 		enemy.attackSource = root.AddComponent<AudioSource>();
 		enemy.lineCastEnd = Child(root, "LineCastEnd", new Vector3(0, 0, 3)).transform;
