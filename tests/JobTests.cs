@@ -30,10 +30,15 @@ public class JobTests {
 		return Pool(game).Where(e => e.gameObject.activeSelf).ToList();
 	}
 
-	// Places a free pooled enemy as EnemyGenerator.AddEnemy does.
-	static Enemy Spawn(GameController game, EnemyType type, Vector3 position, Constants.ExtraType extra = Constants.ExtraType.kExtraNone) {
-		Enemy enemy = Pool(game).First(e => e.Type == type && e.extra == extra && e.IsFree());
-		enemy.transform.position = position;
+	// Where the player is moved, out of the first wave's way.
+	static readonly Vector3 away = new Vector3(150, 20, 0);
+
+	// Places a pooled enemy (the first wave may hold them all) as EnemyGenerator.AddEnemy does, at
+	// an offset from the player.
+	static Enemy Spawn(GameController game, EnemyType type, Vector3 offset, Constants.ExtraType extra = Constants.ExtraType.kExtraNone) {
+		Enemy enemy = Pool(game).First(e => e.Type == type && e.extra == extra);
+		game.player.transform.position = away;
+		enemy.transform.position = away + offset;
 		enemy.gameObject.SetActive(true);
 		enemy.Init();
 		Engine.Step();
@@ -106,8 +111,8 @@ public class JobTests {
 	[Fact]
 	public void ProvokedAttackersChaseAndOthersFlee() {
 		GameController game = Start();
-		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 20, -40));
-		Enemy gull = Spawn(game, EnemyType.kEnemySeaGull, new Vector3(20, 20, 0));
+		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 0, -40));
+		Enemy gull = Spawn(game, EnemyType.kEnemySeaGull, new Vector3(20, 0, 0));
 		croc.Provoked();
 		gull.Provoked();
 		Engine.Run(1);
@@ -119,7 +124,7 @@ public class JobTests {
 	}
 
 	Enemy Attacking(GameController game) {
-		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 20, -9));
+		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 0, -9));
 		croc.Provoked();
 		Engine.Step();
 		return croc;
@@ -165,9 +170,9 @@ public class JobTests {
 	[InlineData("Untagged", false)]
 	public void RunningEnemiesTurnAwayFromObstacles(string tag, bool turns) {
 		GameController game = Start();
-		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 20, 0));
+		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 0, 0));
 		GameObject obstacle = new GameObject("Obstacle") { tag = tag };
-		obstacle.transform.position = new Vector3(20, 20, 2.5f);
+		obstacle.transform.position = away + new Vector3(20, 0, 2.5f);
 		obstacle.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
 		deer.Provoked();
 		Engine.Step();
@@ -177,7 +182,7 @@ public class JobTests {
 	[Fact]
 	public void DamageLowersTheBarTurnsItRedAndDeathPaysOnce() {
 		GameController game = Start();
-		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 20, 0));
+		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 0, 0));
 		var bar = deer.energyBar.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
 		int kills = Controller.kills[1], currency = Controller.currency;
 		deer.ApplyDamage(44);
@@ -194,7 +199,7 @@ public class JobTests {
 	[Fact]
 	public void EnemiesWithoutADeathClipBurstAndHide() {
 		GameController game = Start();
-		Enemy gull = Spawn(game, EnemyType.kEnemySeaGull, new Vector3(20, 20, 0));
+		Enemy gull = Spawn(game, EnemyType.kEnemySeaGull, new Vector3(20, 0, 0));
 		gull.ApplyDamage(80);
 		Assert.True(gull.dieEffect.activeSelf && gull.collider.isTrigger);
 		Engine.Run(0.3f);
@@ -204,8 +209,8 @@ public class JobTests {
 	[Fact]
 	public void FarEnemiesCalmDownAndThoseBeyondTheLimitsVanishUnpaid() {
 		GameController game = Start();
-		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 20, -100));
-		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(215, 20, 0));
+		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 0, -100));
+		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(65, 0, 0));
 		croc.Provoked();
 		croc.IsSafe = false;
 		int currency = Controller.currency;
@@ -218,9 +223,9 @@ public class JobTests {
 	[Fact]
 	public void CorpsesOffScreenGoBackToThePoolExtrasLeaveItAndTheLivingStay() {
 		GameController game = Start(Constants.ExtraType.kExtraMate);
-		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 20, 0));
-		Enemy mate = Spawn(game, EnemyType.kEnemyBirdDog, new Vector3(-20, 20, 0), Constants.ExtraType.kExtraMate);
-		Enemy living = Spawn(game, EnemyType.kEnemyDeer, new Vector3(0, 20, 20));
+		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 0, 0));
+		Enemy mate = Spawn(game, EnemyType.kEnemyBirdDog, new Vector3(-20, 0, 0), Constants.ExtraType.kExtraMate);
+		Enemy living = Spawn(game, EnemyType.kEnemyOwl, new Vector3(0, 0, 20));
 		deer.ApplyDamage(80);
 		mate.ApplyDamage(80);
 		foreach(Enemy enemy in new[] { deer, mate, living }) {
@@ -235,7 +240,7 @@ public class JobTests {
 	[Fact]
 	public void EnemiesOffTerrainFallButNeverBelowFifteen() {
 		GameController game = Start();
-		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 20, 0));
+		Enemy deer = Spawn(game, EnemyType.kEnemyDeer, new Vector3(20, 0, 0));
 		deer.gameObject.SendMessage("OnCollisionExit", new Collision { gameObject = new GameObject("Ground") { tag = "Terrain" } });
 		Engine.Run(0.4f);
 		Assert.Equal(20, deer.transform.position.y);
