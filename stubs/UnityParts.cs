@@ -40,9 +40,7 @@ namespace UnityEngine {
 
 	public struct RaycastHit {
 		public Transform transform;
-		public Collider collider;
-		public Vector3 point, normal;
-		public float distance;
+		public Vector3 normal;
 	}
 
 	public static class Physics {
@@ -74,7 +72,7 @@ namespace UnityEngine {
 				if(axis < 0 || enter > exit || enter >= nearest) continue;
 				nearest = enter;
 				Vector3 normal = new Vector3(axis == 0 ? -Math.Sign(d.x) : 0, axis == 1 ? -Math.Sign(d.y) : 0, axis == 2 ? -Math.Sign(d.z) : 0);
-				hit = new RaycastHit { transform = box.transform, collider = box, point = start + d * enter, normal = normal, distance = d.magnitude * enter };
+				hit = new RaycastHit { transform = box.transform, normal = normal };
 			}
 			return hit.transform != null;
 		}
@@ -116,7 +114,6 @@ namespace UnityEngine {
 	}
 
 	public struct LayerMask {
-		public int value;
 	}
 
 	// Nothing is drawn: there is no renderer here.

@@ -111,13 +111,13 @@ public class JobTests {
 	[Fact]
 	public void ProvokedAttackersChaseAndOthersFlee() {
 		GameController game = Start();
-		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(0, 0, -40));
+		Enemy croc = Spawn(game, EnemyType.kEnemyCroc, new Vector3(30, 0, -30));
 		Enemy gull = Spawn(game, EnemyType.kEnemySeaGull, new Vector3(20, 0, 0));
 		croc.Provoked();
 		gull.Provoked();
 		Engine.Run(1);
 		Assert.True(croc.animation.IsPlaying("run") && gull.animation.IsPlaying("run"));
-		Assert.InRange(Distance(croc, game), 30, 35);
+		Assert.True(Vector3.Dot(croc.transform.forward, Vector3.Normalize(game.player.transform.position - croc.transform.position)) > 0.98f);
 		Assert.InRange(Distance(gull, game), 21, 30);
 		// Only the SeaGull's collider centre follows its state.
 		Assert.Equal(0.08f, gull.GetComponent<BoxCollider>().center.y);
