@@ -31,7 +31,8 @@ public static class Hunt {
 		}
 	}
 
-	static IEnumerable<Enemy> InPlay(Transform pool) {
+	// The pooled enemies now placed in the hunt.
+	public static IEnumerable<Enemy> InPlay(Transform pool) {
 		return pool.Cast<Transform>().Select(t => t.GetComponent<Enemy>()).Where(e => e && e.gameObject.activeSelf);
 	}
 

@@ -27,7 +27,7 @@ public class JobTests {
 	}
 
 	static List<Enemy> InPlay(GameController game) {
-		return Pool(game).Where(e => e.gameObject.activeSelf).ToList();
+		return Hunt.InPlay(game.enemyGenerator.enemyPool).ToList();
 	}
 
 	// Where the player is moved, out of the first wave's way.
