@@ -198,6 +198,7 @@ public class Enemy : MonoBehaviour {
 			CheckForPlayerRotation();
 		}
 		else {
+			CancelInvoke("DecreasePlayerHealth");
 			BecomeSafe();
 		}
 	}

@@ -199,9 +199,6 @@ public class EnemyGenerator : MonoBehaviour {
 				
 				idx++;
 			}
-			
-			// Counts every slot, even when AddEnemy found no free enemy.
-			totalEnemies += placeCount;
 		}
 	}
 	
@@ -248,6 +245,8 @@ public class EnemyGenerator : MonoBehaviour {
 			enemy.transform.position = pos;
 			enemy.gameObject.SetActive(true);
 			enemy.Init();
+			// Counts only the slots that got an enemy, as ReduceEnemies takes back only those.
+			totalEnemies += 1;
 		}
 	}
 
@@ -397,7 +396,7 @@ public class EnemyGenerator : MonoBehaviour {
 		}
 		else if(enemyList.Contains(enemy)) {
 			enemyList.Remove(enemy);
-			Destroy(enemy);
+			Destroy(enemy.gameObject);
 		}
 	}
 	

@@ -163,6 +163,12 @@ public class JobTests {
 		Engine.Run(0.6f);
 		Assert.Equal(0, game.playerHealth);
 		Assert.True(croc.CanProvoke());
+		// No leftover damage tick calms it when it is provoked again.
+		game.playerHealth = 100;
+		game.player.transform.position = croc.transform.position + new Vector3(0, 0, 25);
+		croc.Provoked();
+		Engine.Run(0.6f);
+		Assert.False(croc.CanProvoke());
 	}
 
 	[Theory]
@@ -232,7 +238,7 @@ public class JobTests {
 			enemy.gameObject.GetComponentInChildren<EnemyRenderer>().gameObject.SendMessage("OnBecameInvisible");
 		}
 		Assert.True(deer.IsFree() && !deer.gameObject.activeSelf);
-		Assert.False(mate);
+		Assert.False(mate.gameObject);
 		Assert.Equal(3, Pool(game).Count(e => e.extra == Constants.ExtraType.kExtraMate));
 		Assert.True(living.gameObject.activeSelf && living.CanProvoke());
 	}
