@@ -12,7 +12,6 @@ public class Constants {
 		kExtraNone, kExtraMate
 	}
 
-	// kEnemyFree must stay 0: Enemy tests (int)state == 0 for free enemies.
 	public enum EnemyState {
 		kEnemyFree, kEnemyIdle, kEnemyRunning, kEnemyChangingDirection, kEnemyAttacking, kEnemyDead
 	}

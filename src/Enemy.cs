@@ -410,9 +410,8 @@ public class Enemy : MonoBehaviour {
 	
 	// Idle Animation Methods
 	void PlayIdleAnimation() {
-		// State 0 is treated as free, the value Reset assigns, so idle animations also play on
-		// pooled enemies.
-		if((int)state == 0 || state == Constants.EnemyState.kEnemyIdle) {
+		// Free, the state Reset assigns, counts too, so idle animations also play on pooled enemies.
+		if(state == Constants.EnemyState.kEnemyFree || state == Constants.EnemyState.kEnemyIdle) {
 			animation.CrossFade(idleAnimName[0]);
 			// With two idle clips, the enemy alternates between them: each one schedules the next
 			// after its own length.
@@ -426,7 +425,7 @@ public class Enemy : MonoBehaviour {
 	}
 	
 	void ContinueIdleAnimation() {
-		if((int)state == 0 || state == Constants.EnemyState.kEnemyIdle) {
+		if(state == Constants.EnemyState.kEnemyFree || state == Constants.EnemyState.kEnemyIdle) {
 			animation.CrossFade(idleAnimName[1]);
 			SetColliderYCenter(0.13f);
 			float length = animation[idleAnimName[1]].length;
@@ -619,7 +618,7 @@ public class Enemy : MonoBehaviour {
 	}
 	
 	public bool IsFree() {
-		if((int)state == 0) {
+		if(state == Constants.EnemyState.kEnemyFree) {
 			return true;
 		}
 		return false;
