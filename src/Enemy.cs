@@ -141,8 +141,6 @@ public class Enemy : MonoBehaviour {
 				CancelInvoke("ContinueIdleAnimation");
 				animation.CrossFade(attackAnimName);
 			
-				KTPlayer player = playerTransform.GetComponent<KTPlayer>() as KTPlayer;
-			
 				// Cancels any earlier repeating damage so a new attack never stacks two damage
 				// schedules.
 				CancelInvoke("DecreasePlayerHealth");
@@ -178,7 +176,7 @@ public class Enemy : MonoBehaviour {
 	}
 	
 	void CheckForPlayerRotation() {
-		KTPlayer player = playerTransform.GetComponent<KTPlayer>() as KTPlayer;
+		KTPlayer player = playerTransform.GetComponent<KTPlayer>();
 		shouldStopLooking = player.MakeLookAt(gameObject.GetComponent<Enemy>());		
 	}
 	
@@ -189,7 +187,7 @@ public class Enemy : MonoBehaviour {
 	void DecreasePlayerHealth() {
 		float distance = Vector3.Distance(myTransform.position, playerTransform.position);
 
-		KTPlayer player = playerTransform.GetComponent<KTPlayer>() as KTPlayer;
+		KTPlayer player = playerTransform.GetComponent<KTPlayer>();
 		if(state == Constants.EnemyState.kEnemyAttacking &&
 			player.CanTakeDamage() &&
 			distance <= distanceCheckValue) {
@@ -332,7 +330,7 @@ public class Enemy : MonoBehaviour {
 			// After more than 0.5 s off terrain, a running enemy is forced downward and a
 			// non-running one drops straight down at 50.
 			if(inAirTime > 0.5f) {
-				float zVelocity = myRigidbody.velocity.z * 1.0f;
+				float zVelocity = myRigidbody.velocity.z;
 				if(zVelocity > 0) {
 					zVelocity = zVelocity * -1;
 				}
@@ -374,7 +372,7 @@ public class Enemy : MonoBehaviour {
 		
 		SetColliderYCenter(0.13f);
 		
-		if((animation[deathAnimName] as AnimationState) != null) {
+		if(animation[deathAnimName] != null) {
 			CancelInvoke("ContinueIdleAnimation");
 			animation.CrossFade(deathAnimName);
 		}
@@ -453,7 +451,7 @@ public class Enemy : MonoBehaviour {
 	/// </summary>
 	void SetColliderYCenter(float yValue) {
 		if(myTransform.tag.Equals("SeaGull")) {
-			var boxCollider = gameObject.GetComponent<BoxCollider>() as BoxCollider;
+			var boxCollider = gameObject.GetComponent<BoxCollider>();
 			boxCollider.center = new Vector3(boxCollider.center.x, yValue, boxCollider.center.z);
 		}
 	}
@@ -554,7 +552,7 @@ public class Enemy : MonoBehaviour {
 		energyBar.SetValueMax(maxHealth);
 		// health comes from Reset, so Reset must have run first or the bar shows a stale value.
 		energyBar.SetValueCurrent(health);
-		EnergyBarToolkit.FilledRenderer3D fillerRenderer = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>() as EnergyBarToolkit.FilledRenderer3D;
+		EnergyBarToolkit.FilledRenderer3D fillerRenderer = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
 		fillerRenderer.textureBarColor = Color.green;
 		
 		SetColliderYCenter(0.13f);
@@ -592,7 +590,7 @@ public class Enemy : MonoBehaviour {
 				// At 35 health or below the bar turns red; this is an absolute value, not a
 				// fraction of maxHealth.
 				if(health <= 35) {
-					EnergyBarToolkit.FilledRenderer3D fillerRenderer = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>() as EnergyBarToolkit.FilledRenderer3D;
+					EnergyBarToolkit.FilledRenderer3D fillerRenderer = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
 					if(fillerRenderer.textureBarColor != Color.red) {
 						fillerRenderer.textureBarColor = Color.red;
 					}
