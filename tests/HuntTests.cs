@@ -8,11 +8,11 @@ using EnemyType = Constants.EnemyType;
 // The engine stand-in keeps its world in statics.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The jobs, run through the example's scene, GameController's start and the stand-in loop; the
-// host's messages are sent with SendMessage, as the host would send them.
-public class JobTests {
+// What the enemies and the generator do, run through the example's scene, GameController's start
+// and the stand-in loop; the host's messages are sent with SendMessage, as the host would send them.
+public class HuntTests {
 
-	public JobTests() {
+	public HuntTests() {
 		Controller.gameType = Constants.GameType.kGameTypeRegular;
 	}
 
